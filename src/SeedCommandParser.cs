@@ -18,8 +18,8 @@ namespace MatchSeed
             }
 
             return argument.Trim().Equals(RANDOM_KEYWORD, StringComparison.OrdinalIgnoreCase)
-                ? SeedCommandKind.Random
-                : SeedCommandKind.Set;
+                ? SeedCommandKind.SetRandom
+                : SeedCommandKind.SetValue;
         }
     }
 }

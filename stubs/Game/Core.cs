@@ -112,21 +112,9 @@ public abstract class SingletonBehaviour<T> : MonoBehaviour where T : SingletonB
     }
 }
 
-public abstract class SingletonNetworkBehaviour<T> : NetworkBehaviour where T : SingletonNetworkBehaviour<T>
+// In the stand-in a networked singleton is a plain one: nothing is sent over a network.
+public abstract class SingletonNetworkBehaviour<T> : SingletonBehaviour<T> where T : SingletonNetworkBehaviour<T>
 {
-    public static T Instance { get; private set; }
-
-    public static bool HasInstance => Instance != null;
-
-    protected virtual void Awake() => Instance = (T)this;
-
-    protected virtual void OnDestroy()
-    {
-        if (Instance == this)
-        {
-            Instance = null;
-        }
-    }
 }
 
 public static class GameManager

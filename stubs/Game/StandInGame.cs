@@ -47,7 +47,7 @@ public static class StandInGame
         }
 
         NetworkServer.active = true;
-        SceneManager.LoadScene(DRIVING_RANGE_SCENE);
+        LoadDrivingRange();
         session = new GameObject("Session");
         Object.DontDestroyOnLoad(session);
         session.AddComponent<MatchSetupMenu>();
@@ -63,7 +63,6 @@ public static class StandInGame
         Players.Add(player);
         GameManager.LocalPlayerId = 1;
         GameManager.LocalPlayerInfo = player;
-        new GameObject("Driving range").AddComponent<DrivingRangeManager>();
         Debug.Log("Hosting in the driving range.");
     }
 
@@ -95,19 +94,18 @@ public static class StandInGame
         }
 
         CourseManager.CurrentHoleCourseIndex = -1;
-        SceneManager.LoadScene(DRIVING_RANGE_SCENE);
-        new GameObject("Driving range").AddComponent<DrivingRangeManager>();
+        LoadDrivingRange();
         Debug.Log("Back in the driving range.");
     }
 
     public static void NextHole()
     {
-        int next = CourseManager.CurrentHoleCourseIndex + 1;
         if (!IsInMatch())
         {
             return;
         }
 
+        int next = CourseManager.CurrentHoleCourseIndex + 1;
         if (next < Course.Holes.Length)
         {
             LoadHole(next);
@@ -182,6 +180,12 @@ public static class StandInGame
             StandInEngine.RunFrame();
             Thread.Sleep(1000 / FRAMES_PER_SECOND);
         }
+    }
+
+    private static void LoadDrivingRange()
+    {
+        SceneManager.LoadScene(DRIVING_RANGE_SCENE);
+        new GameObject("Driving range").AddComponent<DrivingRangeManager>();
     }
 
     private static bool IsInMatch()

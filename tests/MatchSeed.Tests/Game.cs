@@ -17,7 +17,7 @@ namespace MatchSeed.Tests
 {
     internal static class Game
     {
-        internal static readonly string ConfigFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BepInEx", "config");
+        internal static readonly string ConfigFolder = BepInEx.Paths.ConfigPath;
         private static bool holesRecorded;
 
         static Game()
@@ -58,8 +58,8 @@ namespace MatchSeed.Tests
         internal static string Play(string seed, params string[] lines)
         {
             Fresh();
-            string[] start = seed.Length > 0 ? new[] { "matchSeed " + seed, "start", "wait 3.1" } : new[] { "start", "wait 3.1" };
-            return Run(start.Concat(lines).ToArray());
+            string[] chosen = seed.Length > 0 ? new[] { "matchSeed " + seed } : new string[0];
+            return Run(chosen.Concat(new[] { "start", "wait 3.1" }).Concat(lines).ToArray());
         }
 
         // Saves holes 1 to 3 once, so their spawn sides can be predicted.

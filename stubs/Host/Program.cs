@@ -71,11 +71,11 @@ public static class Program
     // prints what it returns, an array one item a line.
     private static void CallApi(string[] words)
     {
-        MethodInfo method = typeof(MatchSeedApi).GetMethods(BindingFlags.Public | BindingFlags.Static)
-            .FirstOrDefault(candidate => candidate.Name == words.FirstOrDefault());
+        MethodInfo[] methods = typeof(MatchSeedApi).GetMethods(BindingFlags.Public | BindingFlags.Static);
+        MethodInfo method = methods.FirstOrDefault(candidate => candidate.Name == words.FirstOrDefault());
         if (method == null)
         {
-            Console.WriteLine("[api] Use: api <" + string.Join("|", typeof(MatchSeedApi).GetMethods(BindingFlags.Public | BindingFlags.Static).Select(m => m.Name)) + "> [args]");
+            Console.WriteLine("[api] Use: api <" + string.Join("|", methods.Select(m => m.Name)) + "> [args]");
             return;
         }
 

@@ -383,7 +383,7 @@ namespace MatchSeed
 
         // The seed generator the calling thread predicts with (see RealUnityRandom).
         private static IRandomSource CreateMainThreadRandom() =>
-            SeedSelfTest.EnsureChecked() ? (IRandomSource)new UnityRandom() : new RealUnityRandom();
+            SeedSelfTest.EnsureChecked() ? new UnityRandom() : new RealUnityRandom();
 
         // Note appended when item predictions are only approximate under the current rules.
         private static string ExactnessNote(SearchContext context) =>

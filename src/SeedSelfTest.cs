@@ -80,10 +80,9 @@ namespace MatchSeed {
 			yield return int.MaxValue;
 			yield return int.MinValue;
 
-			// Each derived seed uses i as base seed, hole and second index; the uint is
-			// reinterpreted as int, so values above int.MaxValue come out negative.
+			// Each derived seed uses i as base seed, hole and second index.
 			for (int i = 0; i < SEED_COUNT; i++) {
-				yield return (int)StreamKey.Derive(
+				yield return StreamKey.Derive(
 					(uint)i,
 					StreamId.Tees,
 					i,

@@ -46,7 +46,7 @@ namespace MatchSeed {
 			if (PendingSeed.HasValue) return PendingSeed;
 			// A setting SeedCodec cannot parse gives null, so BeginMatch falls back to a random
 			// seed.
-			return SeedCodec.TryParse(Plugin.Settings.Seed.Value, out uint value) ? value : (uint?)null;
+			return SeedCodec.TryParse(Plugin.Settings.Seed.Value, out uint value) ? value : null;
 		}
 
 		internal static void BeginMatch() {

@@ -98,7 +98,7 @@ namespace MatchSeed {
 		}
 
 		internal static void OnSpinRoll(float roll) {
-			if (!TryGetContext(out SearchContext ready, out uint seed, out int hole)) return;
+			if (!TryGetContext(out _, out uint seed, out int hole)) return;
 			int count = NextCount(SpinsByHole, hole);
 			// The same last-of-count+1 scheme as pickups; spins are not filtered by player, so
 			// every roll reaching this advances the counter.

@@ -63,15 +63,15 @@ namespace MatchSeed
         {
             unchecked
             {
-                var num = (long)maxExclusive - minInclusive;
-                if (!(num > 0L))
+                var span = (long)maxExclusive - minInclusive;
+                if (span <= 0L)
                 {
                     // An empty or reversed range returns the minimum and leaves the state as it
                     // was.
                     return minInclusive;
                 }
 
-                return (int)(minInclusive + (long)(NextUInt() % (uint)Math.Min(num, 4294967295L)));
+                return (int)(minInclusive + NextUInt() % (uint)Math.Min(span, uint.MaxValue));
             }
         }
 

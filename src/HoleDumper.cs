@@ -9,7 +9,6 @@
 using System.Collections.Generic;
 using System.IO;
 using BepInEx;
-using BepInEx.Logging;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -6,7 +6,6 @@
  * alike.
  */
 using BepInEx;
-using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
 using MatchSeed.Patches;

@@ -8,10 +8,8 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using HarmonyLib;
-using Mirror;
 using UnityEngine;
 
 namespace MatchSeed
@@ -113,7 +111,7 @@ namespace MatchSeed
                 }
             }
 
-            Plugin.Log.LogInfo(string.Format("Seed scopes applied: {0} of {1}.", applied, specs.Count()));
+            Plugin.Log.LogInfo(string.Format("Seed scopes applied: {0} of {1}.", applied, specs.Count));
         }
 
         private static bool TryApplyOne(

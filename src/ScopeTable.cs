@@ -5,7 +5,6 @@
  * the next match before its scope opens.
  */
 using System.Collections.Generic;
-using BepInEx.Logging;
 
 namespace MatchSeed
 {

@@ -7,11 +7,9 @@
  * which preset was active. The result never changes after it is built, so the search and the later
  * printing of results read the same instance.
  */
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using HarmonyLib;
-using UnityEngine;
 
 namespace MatchSeed
 {

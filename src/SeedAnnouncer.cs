@@ -4,8 +4,6 @@
  * manager or local player is missing. A frame that is not ready leaves the hole pending. Reset
  * lets the next match's first hole be announced again.
  */
-using UnityEngine;
-
 namespace MatchSeed
 {
     // Posts the active seed in the match's text chat once per hole, so players can confirm the

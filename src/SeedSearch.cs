@@ -400,7 +400,7 @@ namespace MatchSeed
             if (string.IsNullOrWhiteSpace(text)
                 || string.Equals(text.Trim(), ALL_HOLES, StringComparison.OrdinalIgnoreCase))
             {
-                holeIndexes.AddRange(System.Linq.Enumerable.Range(0, holeCount));
+                holeIndexes.AddRange(Enumerable.Range(0, holeCount));
                 return true;
             }
 

@@ -4,8 +4,6 @@
  * calls EndMatch, which clears what BeginMatch set. PendingSeed takes precedence over the
  * configured seed only through GetNextSeed. IsSeedChosen separates a given seed from a random one.
  */
-using BepInEx.Logging;
-using HarmonyLib;
 using Mirror;
 using UnityEngine;
 

@@ -6,10 +6,8 @@
  * seed locks, and the command calls it when turning verification on; it clears counters, totals
  * and the cached context.
  */
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using HarmonyLib;
 
 namespace MatchSeed {
 	// Runtime check that the model's predictions match what the game actually produced: each predicted

@@ -4,7 +4,6 @@
  * routine is missing, Apply only logs a warning. The transpiler logs whether exactly one call was
  * replaced and returns the instructions either way.
  */
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection.Emit;

@@ -61,11 +61,11 @@ namespace MatchSeed
             {
                 // Any failure while collecting or writing is caught: the console gets a short hint
                 // and the log gets the full exception.
-                Debug.Log("[MatchSeed] Hole saved: " + WriteDump(Collect()));
+                Debug.Log(Plugin.CONSOLE_PREFIX + "Hole saved: " + WriteDump(Collect()));
             }
             catch (System.Exception exception)
             {
-                Debug.Log("[MatchSeed] Could not save the hole (" + exception.Message +
+                Debug.Log(Plugin.CONSOLE_PREFIX + "Could not save the hole (" + exception.Message +
                     "). Run this while a hole is loaded, not in the main menu.");
                 Plugin.Log.LogError("seedDumpHole failed: " + exception);
             }

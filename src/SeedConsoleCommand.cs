@@ -16,10 +16,10 @@ namespace MatchSeed
         {
             switch (SeedCommandParser.ParseArgument(value))
             {
-                case SeedCommandKind.SetRandom: Debug.Log("[MatchSeed] " + SetRandom()); break;
-                case SeedCommandKind.SetValue: Debug.Log("[MatchSeed] " + SetValue(value)); break;
+                case SeedCommandKind.SetRandom: Debug.Log(Plugin.CONSOLE_PREFIX + SetRandom()); break;
+                case SeedCommandKind.SetValue: Debug.Log(Plugin.CONSOLE_PREFIX + SetValue(value)); break;
                 // Any other kind, including an empty argument, falls back to reporting the seeds.
-                default: Debug.Log("[MatchSeed] " + Describe()); break;
+                default: Debug.Log(Plugin.CONSOLE_PREFIX + Describe()); break;
             }
         }
 

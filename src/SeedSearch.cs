@@ -425,8 +425,8 @@ namespace MatchSeed
         // Answers the console command and logs to BepInEx.
         private static void Reply(string message)
         {
-            Debug.Log("[MatchSeed] " + message);
-            Plugin.Log.LogInfo("[MatchSeed] " + message);
+            Debug.Log(Plugin.CONSOLE_PREFIX + message);
+            Plugin.Log.LogInfo(Plugin.CONSOLE_PREFIX + message);
         }
 
         // One running search and the context its workers and printed results come from.

@@ -91,7 +91,7 @@ namespace MatchSeed {
 			// and taking Items[count] compares, for example, the third pickup (count 2) with the
 			// third predicted item.
 			int count = NextCount(PickupsByHole, hole);
-			string predicted = ready.Model.Predict(seed, hole, count + 1, HOST_SLOT, Predictor).Items[count];
+			string predicted = ready.Model.Predict(seed, hole, count + 1, 0, Predictor).Items[count];
 			Record(predicted == item, $"hole {hole + 1} pickup #{count + 1}: predicted {ItemCodes.CodeFor(predicted)}, actual {ItemCodes.CodeFor(item)}");
 		}
 

@@ -1,7 +1,7 @@
 /*
  * Draws and classifies overcharge sidespin rolls. Draw reseeds from the Overcharge stream for a
- * hole and takes one roll between -1 and 1 per match slot, in slot order. Matches and Describe
- * then sort a roll into zero, left or right against a threshold.
+ * hole and takes one roll between -1 and 1 per overcharged swing, in swing order. Matches and
+ * Describe then sort a roll into zero, left or right against a threshold.
  */
 using System;
 
@@ -16,9 +16,9 @@ namespace MatchSeed
         {
             var rolls = new float[count];
             random.InitState(StreamKey.Derive(seed, StreamId.Overcharge, holeIndex, 0));
-            for (var matchSlot = 0; matchSlot < count; matchSlot++)
+            for (var swing = 0; swing < count; swing++)
             {
-                rolls[matchSlot] = random.RangeFloat(-1f, 1f);
+                rolls[swing] = random.RangeFloat(-1f, 1f);
             }
 
             return rolls;

@@ -25,7 +25,7 @@ namespace MatchSeed.Patches {
 		[HarmonyPrefix]
 		private static void Prefix(ref uint value) {
 			// Outside a seeded match, or back in the lobby, the game's value is kept.
-			if (!(value != 0u && SeedSession.IsSeeding) || SeedSession.IsInLobby) return;
+			if (value == 0u || !SeedSession.IsSeeding || SeedSession.IsInLobby) return;
 			int hole = CourseManager.CurrentHoleCourseIndex;
 			// A zero value is passed through unchanged; any other is replaced with one derived from the match seed.
 			value = StreamKey.DeriveNonZero(SeedSession.ActiveSeed.Value, StreamId.Layout, hole, 0);
